@@ -1,6 +1,7 @@
 namespace CoinDiver.Tests
 {
     using System;
+    using System.Collections.Generic;
     using System.IO;
     using System.Linq;
     using System.Reflection;
@@ -168,11 +169,13 @@ namespace CoinDiver.Tests
             DiveInOpenWater(320f, 320f);
             input.action = true;
             main.DoUpdateStuff(frame);
-            Assert.IsType<RingParticle>(Assert.Single(main.particles));
+            Particle ring = Assert.IsType<RingParticle>(Assert.Single(main.particles));
             Frames(17);
             Assert.Single(main.particles);
             Frames(1);
             Assert.Empty(main.particles);
+            List<GObject> drawn = (List<GObject>)typeof(SpriteEngine).GetField("gobjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            Assert.DoesNotContain(ring.gobject, drawn);
         }
 
         [Fact]
