@@ -49,6 +49,14 @@ namespace CoinDiver.Tests
             main.velocityTotal = 0f;
         }
 
+        void ExplanationScreenWithActionPressed()
+        {
+            main.Reset();
+            main.PrintExplanation();
+            main.currentMode = Main.GameMode.Starting;
+            input.action = true;
+        }
+
         /// <summary>
         /// A KeyboardInput whose last frame held the keys before and whose current one holds now.
         /// </summary>
@@ -109,10 +117,7 @@ namespace CoinDiver.Tests
         [Fact]
         public void ActionOnTheExplanationStartsADiveThatSinksFromTheSurface()
         {
-            main.Reset();
-            main.PrintExplanation();
-            main.currentMode = Main.GameMode.Starting;
-            input.action = true;
+            ExplanationScreenWithActionPressed();
             main.DoUpdateStuff(frame);
 
             Assert.Equal(Main.GameMode.Default, main.currentMode);
@@ -331,10 +336,7 @@ namespace CoinDiver.Tests
         [Fact]
         public void AWholeDiveWithSoundRunsFromStartToGameOver()
         {
-            main.Reset();
-            main.PrintExplanation();
-            main.currentMode = Main.GameMode.Starting;
-            input.action = true;
+            ExplanationScreenWithActionPressed();
             main.airLossPerSecond = 1f;
             try
             {
