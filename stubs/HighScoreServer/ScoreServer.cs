@@ -56,20 +56,17 @@ namespace HighScoreServer
         private void Answer(HttpListenerContext context)
         {
             string body = "";
-            lock (scores)
+            if (context.Request.HttpMethod == "POST")
             {
-                if (context.Request.HttpMethod == "POST")
-                {
-                    var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
-                    if (int.TryParse(form["score"], out int score) && int.TryParse(form["seconds"], out int seconds))
-                        scores.Add((form["name"] ?? "", score, seconds, form["fate"] ?? ""));
-                    else
-                        context.Response.StatusCode = 400;
-                }
+                var form = HttpUtility.ParseQueryString(new StreamReader(context.Request.InputStream).ReadToEnd());
+                if (int.TryParse(form["score"], out int score) && int.TryParse(form["seconds"], out int seconds))
+                    scores.Add((form["name"] ?? "", score, seconds, form["fate"] ?? ""));
                 else
-                {
-                    body = string.Join("\n", scores.OrderByDescending(s => s.score).Select(s => s.name + "\t" + s.score));
-                }
+                    context.Response.StatusCode = 400;
+            }
+            else
+            {
+                body = string.Join("\n", scores.OrderByDescending(s => s.score).Select(s => s.name + "\t" + s.score));
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body);
             context.Response.ContentType = "text/plain; charset=utf-8";
