@@ -161,8 +161,8 @@ namespace CoinDiver
             {
                 if (File.Exists("save.dat"))
                 {
-                    FileStream fs = new FileStream("save.dat", FileMode.Open);
-                    StreamReader reader = new StreamReader(fs);
+                    using FileStream fs = new FileStream("save.dat", FileMode.Open);
+                    using StreamReader reader = new StreamReader(fs);
 
                     while (!reader.EndOfStream)
                     {
