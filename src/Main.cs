@@ -33,7 +33,7 @@ namespace CoinDiver
         /// green is (0,255,0), which is what LoadLevel matches for green coins. XNA's Color.Green
         /// is (0,128,0) and would not match.
         /// </summary>
-        public Microsoft.Xna.Framework.Color backgroundColor = new Microsoft.Xna.Framework.Color((float)0f, (float)0f, 0.4f), green = new Microsoft.Xna.Framework.Color((float)0f, 1f, (float)0f);
+        public Microsoft.Xna.Framework.Color backgroundColor = new Microsoft.Xna.Framework.Color(0f, 0f, 0.4f), green = new Microsoft.Xna.Framework.Color(0f, 1f, 0f);
         public int screenWidth = 1280;
         public int screenHeight = 720;
         public Input input = null;
@@ -332,7 +332,7 @@ namespace CoinDiver
             playerX = 64 * 100 + screenWidth / 2 - hpsX;
             playerY = 64f;
             playerRotation = PI;
-            backgroundColor = new Microsoft.Xna.Framework.Color((float)0f, (float)0f, 0.4f);
+            backgroundColor = new Microsoft.Xna.Framework.Color(0f, 0f, 0.4f);
             animtimer = 0f;
             velocityTotal = 200f;
             forcedVelocityX = 0f;
