@@ -33,7 +33,7 @@ namespace CoinDiver
         /// green is (0,255,0), which is what LoadLevel matches for green coins. XNA's Color.Green
         /// is (0,128,0) and would not match.
         /// </summary>
-        public Microsoft.Xna.Framework.Color backgroundColor = new Microsoft.Xna.Framework.Color(0f, 0f, 0.4f), green = new Microsoft.Xna.Framework.Color(0f, 1f, 0f);
+        public Color backgroundColor = new Color(0f, 0f, 0.4f), green = new Color(0f, 1f, 0f);
         public int screenWidth = 1280;
         public int screenHeight = 720;
         public Input input = null;
@@ -324,15 +324,15 @@ namespace CoinDiver
             LoadLevel("level");
 
             //Set texts to previous
-            airText.color = Microsoft.Xna.Framework.Color.White;
-            scoreText.color = Microsoft.Xna.Framework.Color.White;
-            tempText.color = Microsoft.Xna.Framework.Color.White;
+            airText.color = Color.White;
+            scoreText.color = Color.White;
+            tempText.color = Color.White;
 
             //Reset player vars
             playerX = 64 * 100 + screenWidth / 2 - hpsX;
             playerY = 64f;
             playerRotation = PI;
-            backgroundColor = new Microsoft.Xna.Framework.Color(0f, 0f, 0.4f);
+            backgroundColor = new Color(0f, 0f, 0.4f);
             animtimer = 0f;
             velocityTotal = 200f;
             forcedVelocityX = 0f;
@@ -555,7 +555,7 @@ namespace CoinDiver
                     playerY = 0;
                 else if (currentMode == GameMode.Default)
                 {
-                    centerText.color = Microsoft.Xna.Framework.Color.White;
+                    centerText.color = Color.White;
                     centerText.text = "You have surfaced with " + score + " x 2 = " + (score * 2) + " points! Congratulations!";
                     if (score == 0) centerText.text = "You have surfaced without any points. Collect coins before surfacing!";
                     // The message is built from the undoubled score before doubling. The mode is
@@ -595,7 +595,7 @@ namespace CoinDiver
                         int coinvalue = 3 + combo;
                         score += coinvalue;
 
-                        TextParticle tp = new TextParticle(Convert.ToInt32(coins[i].position.X), Convert.ToInt32(coins[i].position.Y), "+" + coinvalue, Microsoft.Xna.Framework.Color.Yellow);
+                        TextParticle tp = new TextParticle(Convert.ToInt32(coins[i].position.X), Convert.ToInt32(coins[i].position.Y), "+" + coinvalue, Color.Yellow);
                         tp.SetMovement(0f, -50f);
                         particles.Add(tp);
 
@@ -616,7 +616,7 @@ namespace CoinDiver
                         int coinvalue = 6 + combo;
                         score += coinvalue;
 
-                        TextParticle tp = new TextParticle(Convert.ToInt32(greencoins[i].position.X), Convert.ToInt32(greencoins[i].position.Y), "+" + coinvalue, Microsoft.Xna.Framework.Color.Yellow);
+                        TextParticle tp = new TextParticle(Convert.ToInt32(greencoins[i].position.X), Convert.ToInt32(greencoins[i].position.Y), "+" + coinvalue, Color.Yellow);
                         tp.SetMovement(0f, -50f);
                         particles.Add(tp);
 
@@ -638,8 +638,8 @@ namespace CoinDiver
                 // not just drowned.
                 airLeft -= airLossPerSecond * diff;
                 if (airLeft < 0.3f)
-                    airText.color = Microsoft.Xna.Framework.Color.Red;
-                else airText.color = Microsoft.Xna.Framework.Color.White;
+                    airText.color = Color.Red;
+                else airText.color = Color.White;
                 if (airLeft <= 0f)
                 {
                     GameOver(Fate.Drowned);
@@ -648,8 +648,8 @@ namespace CoinDiver
                 {
                     temperatureLeft -= tempLossPerSecond * diff;
                     if (temperatureLeft < 0.3f)
-                        tempText.color = Microsoft.Xna.Framework.Color.Red;
-                    else tempText.color = Microsoft.Xna.Framework.Color.White;
+                        tempText.color = Color.Red;
+                    else tempText.color = Color.White;
                     if (temperatureLeft <= 0f)
                     {
                         GameOver(Fate.Hypothermia);
@@ -725,8 +725,8 @@ namespace CoinDiver
         {
             if (currentMode != GameMode.Starting && currentMode != GameMode.NameEntry)
             {
-                Microsoft.Xna.Framework.Color drawcolor = Microsoft.Xna.Framework.Color.White;
-                if (currentMode == GameMode.GameOver) drawcolor = Microsoft.Xna.Framework.Color.Gray;
+                Color drawcolor = Color.White;
+                if (currentMode == GameMode.GameOver) drawcolor = Color.Gray;
 
                 //Draw all visible tiles
                 SpriteEngine.spriteBatch.Begin();
@@ -823,10 +823,10 @@ namespace CoinDiver
         public void GameOver(Fate causeOfDeath)
         {
             airText.text = "GAME OVER!";
-            airText.color = Microsoft.Xna.Framework.Color.Red;
-            scoreText.color = Microsoft.Xna.Framework.Color.Red;
+            airText.color = Color.Red;
+            scoreText.color = Color.Red;
             tempText.text = "You have died...";
-            tempText.color = Microsoft.Xna.Framework.Color.Red;
+            tempText.color = Color.Red;
 
             switch (causeOfDeath)
             {
@@ -837,7 +837,7 @@ namespace CoinDiver
                     centerText.text = "YOU HAVE DIED OF HYPOTHERMIA!";
                     break;
             }
-            centerText.color = Microsoft.Xna.Framework.Color.Red;
+            centerText.color = Color.Red;
 
             // centerText.text must be set before this call, because FinishGame centres the text by
             // measuring its width.
@@ -848,7 +848,7 @@ namespace CoinDiver
             // Averages the channels and divides by 256. A background of (51,0,102) gives 51/256 ≈
             // 0.2 gray.
             float graypercent = ((backgroundColor.R + backgroundColor.G + backgroundColor.B) / 3f) / 256f;
-            backgroundColor = new Microsoft.Xna.Framework.Color(graypercent, graypercent, graypercent);
+            backgroundColor = new Color(graypercent, graypercent, graypercent);
         }
 
         public void Reset()
@@ -891,7 +891,7 @@ namespace CoinDiver
         public void LoadLevel(string spriteName)
         {
             Texture2D img = SpriteEngine.textures[spriteName];
-            Microsoft.Xna.Framework.Color[] pixels = new Microsoft.Xna.Framework.Color[img.Width * img.Height];
+            Color[] pixels = new Color[img.Width * img.Height];
             img.GetData(pixels);
 
             int mapWidth = img.Width;
@@ -903,21 +903,21 @@ namespace CoinDiver
             {
                 for (int x = 0; x < img.Width; x++)
                 {
-                    Microsoft.Xna.Framework.Color pixel = pixels[x + y * img.Width];
+                    Color pixel = pixels[x + y * img.Width];
 
-                    if (pixel == Microsoft.Xna.Framework.Color.Black)
+                    if (pixel == Color.Black)
                     {
                         tiles[x, y] = TileType.Block;
                     }
-                    else if (pixel == Microsoft.Xna.Framework.Color.Blue)
+                    else if (pixel == Color.Blue)
                     {
                         tiles[x, y] = TileType.AirPocketDecoration;
                     }
-                    else if (pixel == Microsoft.Xna.Framework.Color.Cyan)
+                    else if (pixel == Color.Cyan)
                     {
                         tiles[x, y] = TileType.AirPocket;
                     }
-                    else if (pixel == Microsoft.Xna.Framework.Color.Yellow)
+                    else if (pixel == Color.Yellow)
                     {
                         // An x offset of 9 centres the 14 px wide coin in its 32 px cell, since
                         // (32-14)/2 = 9.
@@ -933,7 +933,7 @@ namespace CoinDiver
                         spr.ChangeAnimation("anim");
                         greencoins.Add(spr);
                     }
-                    else if (pixel == Microsoft.Xna.Framework.Color.Gray)
+                    else if (pixel == Color.Gray)
                     {
                         tiles[x, y] = TileType.Brick;
                     }
@@ -956,13 +956,13 @@ namespace CoinDiver
             if (score > highScore)
             {
                 highScoreText.text = "NEW RECORD! (Previous best: " + highScore + ")";
-                highScoreText.color = Microsoft.Xna.Framework.Color.LightGreen;
+                highScoreText.color = Color.LightGreen;
                 highScore = score;
             }
             else
             {
                 highScoreText.text = "Personal best: " + highScore;
-                highScoreText.color = Microsoft.Xna.Framework.Color.White;
+                highScoreText.color = Color.White;
             }
             if (!canSave) highScoreText.text += " [Save error. Please restart the game.]";
             highScoreText.SetX(screenWidth / 2 - SpriteEngine.spriteFont.MeasureString(highScoreText.text).X / 2f);
