@@ -7,8 +7,8 @@ namespace CoinDiver
     public class Input
     {
         /// <summary>
-        /// Returned as-is each frame by KeyboardInput. With 2.5 that is -2.5 or +2.5 per frame, not
-        /// scaled by elapsed time.
+        /// Returned as-is by KeyboardInput. Main scales it by the elapsed seconds, so 2.5 turns the
+        /// diver 2.5 radians per second.
         /// </summary>
         public float rotationSensitivity = 2.5f;
 
